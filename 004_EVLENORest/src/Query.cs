@@ -4,7 +4,6 @@ using System.Reflection;
 using Newtonsoft.Json;
 using System;
 using EVLENO;
-using EVLENO.Tasks;
 
 namespace EVLENO.Rest
 {
