@@ -10,8 +10,6 @@ using Android.Content;
 
 using EVLENO.Rest;
 
-using Xamarin.Facebook;
-using Xamarin.Facebook.Model;
 
 using Model;
 

@@ -17,8 +17,6 @@ using EVLENO.Data;
 
 using EVLENO.Rest;
 
-using Xamarin.Facebook;
-using Xamarin.Facebook.Model;
 
 using Koush;
 
@@ -179,7 +177,7 @@ namespace Core.android {
 
 			// Camera and gallery share request code 1; OnActivityResult does not check the code
 			// and treats both alike.
-			items.Add (new Item ("Cámara", Android.Resource.Drawable.IconMenuCamera, () => {
+			items.Add (new Item ("Cámara", Android.Resource.Drawable.IcMenuCamera, () => {
 
 				var picker = new MediaPicker (this);
 
@@ -193,7 +191,7 @@ namespace Core.android {
 				}), 1);
 			}));
 
-			items.Add (new Item ("Galería", Android.Resource.Drawable.IconMenuGallery, () => {
+			items.Add (new Item ("Galería", Android.Resource.Drawable.IcMenuGallery, () => {
 
 				var picker = new MediaPicker (this);
 
