@@ -192,7 +192,7 @@ namespace Stubs
         static View Find(string name)
         {
             int id = Id("@id/" + name);
-            var view = (Dialog == null || Dialog.Content == null ? null : Dialog.Content.FindViewById(id)) ?? Top.FindViewById(id);
+            var view = new[] { Dialog == null ? null : Dialog.Content, Top.Content }.Where(v => v != null).SelectMany(All).FirstOrDefault(v => v.Id == id);
             if (view == null)
                 throw new ArgumentException("no view " + name);
             return view;
@@ -276,9 +276,10 @@ namespace Stubs
             asked.from.Deliver(asked.code, result, data);
         }
 
+        /// <summary>The view and those it holds, but for a list's rows.</summary>
         static IEnumerable<View> All(this View view)
         {
-            return new[] { view }.Concat(view.Children.SelectMany(All));
+            return new[] { view }.Concat(view is ListView ? new View[0] : view.Children.SelectMany(All));
         }
 
         /// <summary>The screen: the activity, the toasts, a dialog with its entries, and each view.</summary>
