@@ -149,6 +149,7 @@ public class AppTests : IDisposable
     {
         SignIn();
         Assert.Contains("BtnContinue Button \"Continuar\" (gone)", Run("click BtnAdd"));
+        Until("TxtNoAccessibleLabel TextView \"Locales no accesibles\"");
         Assert.Contains("markers=25.7,-80.1\n", Run("tap 25.9 -80.2", "tap 25.7 -80.1"));
         Assert.Contains("toast: Por favor ingrese el nombre", Run("click BtnContinue", "click BtnSave"));
         Run("type place_name Biblioteca", "click accessible", "click has_ramp", "click need_door", "click BtnSave");

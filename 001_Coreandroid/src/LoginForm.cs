@@ -10,7 +10,6 @@ using Android.Content;
 
 using EVLENO.Rest;
 
-
 using Model;
 
 namespace Core.android {

@@ -17,7 +17,6 @@ using EVLENO.Data;
 
 using EVLENO.Rest;
 
-
 using Koush;
 
 using Xamarin.Media;
