@@ -129,6 +129,9 @@ public class AppTests : IDisposable
         Until("[0] coordinate_name TextView \"Cerca\"");
         Run("row List 2");
         Until("coordinate_name TextView \"Lejos\"");
+        Client.BaseUrl = "http://127.0.0.1:1";
+        Run("back", "click BtnPlaces");
+        Until("toast: Connection refused (127.0.0.1:1)");
     }
 
     [Fact]
@@ -159,22 +162,31 @@ public class AppTests : IDisposable
         Assert.Equal(new[] { 25.7, -80.1 }, new[] { place.latitude, place.longitude });
         Run("back");
         Assert.StartsWith("== Main", Device.Screen());
+        Client.BaseUrl = "http://127.0.0.1:1";
+        Run("click BtnAdd");
+        Until("toast: Connection refused (127.0.0.1:1)");
     }
 
     [Fact]
     public void PlaceDetailsAndComments()
     {
-        SignIn();
+        var picture = new EVLENO.Data.File("image", EVLENO.Rest.File.Mime.JPG, System.IO.File.ReadAllBytes(Photo(40, 30)));
+        new User { username = "beto", email = "beto@correo.com", password = "clave", picture = picture }.Register().Wait();
         var place = AddPlace("Teatro", 25.78, 1);
         place.AddComment(new Comment { comment = "Primero" }).Wait();
+        SignIn();
         Run("gps 25.78 -80.19", "row List 0", "click BtnComments");
-        Until("[0] comment_content TextView \"Primero\"");
-        Assert.Contains("[0] coordinate_name TextView \"ana\"", Device.Screen());
+        Until("[0] comment_picture ImageView image=http");
+        Assert.Contains("[0] coordinate_name TextView \"beto\"", Device.Screen());
         Assert.Contains("toast: Por favor ingrese su comentario", Run("click comment_publish"));
         Run("type comment_content Segundo", "click comment_publish");
         Until("[0] comment_content TextView \"Segundo\"");
+        Assert.Contains("[0] comment_picture ImageView image=none", Device.Screen());
         Assert.Contains("comment_list ListView 2 rows (gone)", Run("click toggle_comments"));
         Assert.Contains("\"Ocultar comentarios\"", Run("click toggle_comments"));
+        Client.BaseUrl = "http://127.0.0.1:1";
+        Run("back", "click BtnComments");
+        Until("toast: Connection refused (127.0.0.1:1)");
     }
 
     [Fact]
@@ -191,6 +203,9 @@ public class AppTests : IDisposable
         Until("toast: Su perfil ha sido actualizado");
         Until("TxtContent TextView \"anita\"");
         Until("/files/0 (200x200)");
+        Client.BaseUrl = "http://127.0.0.1:1";
+        Run("click BtnProfile");
+        Until("toast: Connection refused (127.0.0.1:1)");
         Assert.StartsWith("== Login", Run("click BtnLogout"));
         Start();
         Assert.StartsWith("== Login", Device.Screen());

@@ -154,6 +154,7 @@ public class DataLayerTests : IDisposable
             System.Globalization.CultureInfo.CurrentCulture = culture;
         }
         Assert.DoesNotContain("q=", query.ToQueryString());
+        Assert.Contains("q=pan%20%26%20vino", new Place.Query { q = "pan & vino" }.ToQueryString());
     }
 
     [Fact]

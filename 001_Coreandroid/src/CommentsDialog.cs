@@ -72,18 +72,26 @@ namespace Core.android
 
 		private async void OnLoadData()
 		{
-			// The place is fetched once and kept, so reloads after publishing only fetch the
-			// comments again.
-			if (Data == null)
+			try
 			{
-				Data = await Collection <Place>.FindById (Intent.Extras.GetString ("id"), false, false);
+				// The place is fetched once and kept, so reloads after publishing only fetch the
+				// comments again.
+				if (Data == null)
+				{
+					Data = await Collection <Place>.FindById (Intent.Extras.GetString ("id"), false, false);
+				}
+
+				// DataList is replaced by the list the place returns; the adapter keeps its old list
+				// until OnLoadedData hands it the new one.
+				DataList = await Data.Comments ();
+
+				RunOnUiThread (() => OnLoadedData ());
 			}
 
-			// DataList is replaced by the list the place returns; the adapter keeps its old list
-			// until OnLoadedData hands it the new one.
-			DataList = await Data.Comments ();
-
-			RunOnUiThread (() => OnLoadedData ());
+			catch (Exception e)
+			{
+				RunOnUiThread (() => Toast.MakeText (this, e.Message, ToastLength.Long).Show ());
+			}
 		}
 
 		private void OnLoadedData()
@@ -208,11 +216,14 @@ namespace Core.android
 			if (view == null)
 				view = context.LayoutInflater.Inflate (Resource.Layout.comment_item, null);
 
-			// A reused row keeps the previous comment's picture when this comment has no user
-			// picture.
+			// A reused row is cleared when this comment has no user picture.
 			if (item.user != null && item.user.picture != null)
 			{
 				UrlImageViewHelper.SetUrlDrawable (view.FindViewById <ImageView> (Resource.Id.comment_picture), item.user.picture.Url);
+			}
+			else
+			{
+				view.FindViewById <ImageView> (Resource.Id.comment_picture).SetImageBitmap (null);
 			}
 
 			// Unlike the picture check above, this reads item.user without a null check.

@@ -92,6 +92,9 @@ namespace Core.android {
 					
 				});
 				
+				if (response.HasErrors ())
+					throw new Exception (response.GetErrorMessage ());
+				
 				// The current user comes from the token check, not from the login response.
 				User.Current = response.Get <User> ();
 				

@@ -138,9 +138,13 @@ namespace Core.android
 			
 		private async void OnLoadInfo()
 		{
-			int accessible = await Model.Place.CountAccessible (1, null);
-			int noAccessible = await Model.Place.CountAccessible (0, null);
-			RunOnUiThread (() => OnLoadedInfo (accessible, noAccessible));
+			try {
+				int accessible = await Model.Place.CountAccessible (1, null);
+				int noAccessible = await Model.Place.CountAccessible (0, null);
+				RunOnUiThread (() => OnLoadedInfo (accessible, noAccessible));
+			} catch (Exception ex) {
+				RunOnUiThread (() => Toast.MakeText (this, ex.Message, ToastLength.Long).Show ());
+			}
 		}
 
 		private void OnLoadedInfo(int accessible, int noAccessible)

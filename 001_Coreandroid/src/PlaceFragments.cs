@@ -86,8 +86,9 @@ namespace Core.android
 				Places = await Model.Place.Find(query, false, false);
 	        } catch (Exception ex) {
 	            System.Console.WriteLine(ex.Message);
+				Activity?.RunOnUiThread (() => Toast.MakeText(Activity, ex.Message, ToastLength.Long).Show());
 	        }
-			Activity.RunOnUiThread (() => OnLoadedData(location));
+			Activity?.RunOnUiThread (() => OnLoadedData(location));
 		}
 
 		private void OnLoadedData(Android.Locations.Location location)
@@ -132,9 +133,13 @@ namespace Core.android
 
 		private async void OnLoadInfo()
 		{
-			int accessible = await Model.Place.CountAccessible (1, null);
-			int noAccessible = await Model.Place.CountAccessible (0, null);
-			Activity.RunOnUiThread (() => OnLoadedInfo (accessible, noAccessible));
+			try {
+				int accessible = await Model.Place.CountAccessible (1, null);
+				int noAccessible = await Model.Place.CountAccessible (0, null);
+				Activity?.RunOnUiThread (() => OnLoadedInfo (accessible, noAccessible));
+			} catch (Exception ex) {
+				Activity?.RunOnUiThread (() => Toast.MakeText(Activity, ex.Message, ToastLength.Long).Show());
+			}
 		}
 
 		private void OnLoadedInfo(int accessible, int noAccessible)
@@ -197,8 +202,8 @@ namespace Core.android
 		void OnSearch (object sender, EventArgs e)
 		{
 			ProgressBar.Visibility = ViewStates.Visible;
-			// Each keystroke queues its own query with no cancellation, so results can arrive out
-			// of order and the last one to finish wins.
+			// Each keystroke queues its own query; OnLoadData drops a reply for text that has
+			// changed since, so a late reply for older text cannot replace newer results.
 			System.Threading.ThreadPool.QueueUserWorkItem (o => OnLoadData ());
 		}
 
@@ -225,12 +230,16 @@ namespace Core.android
 				query.q = txtSearch.Text;
 				// Places is replaced, so the adapter must be given the new list in OnLoadedData
 				// for item clicks to match rows.
-				Places = await Model.Place.Find(query, false, false);
+				var places = await Model.Place.Find(query, false, false);
+				if (query.q != txtSearch.Text)
+					return;
+				Places = places;
 			} catch (Exception ex) {
 				System.Console.WriteLine(ex.Message);
+				Activity?.RunOnUiThread (() => Toast.MakeText(Activity, ex.Message, ToastLength.Long).Show());
 			}
 
-			Activity.RunOnUiThread (() => OnLoadedData());
+			Activity?.RunOnUiThread (() => OnLoadedData());
 		}
 
 		private void OnLoadedData()

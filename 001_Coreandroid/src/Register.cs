@@ -144,6 +144,9 @@ namespace Core.android {
 					
 				});
 				
+				if (response.HasErrors ())
+					throw new Exception (response.GetErrorMessage ());
+				
 				User.Current = response.Get <User> ();
 				
 				RunOnUiThread (() => OnSaveSuccess ());
@@ -210,16 +213,24 @@ namespace Core.android {
 			// fetching the media file failed.
 			data.GetMediaFileExtraAsync (this).ContinueWith ((t) => {
 
-				// Scaled to 300 by 300 and cropped square, then JPEG at quality 60, which keeps
-				// the upload small; the bitmap is disposed after encoding.
-				using (var resizedImage = ImageHelper.CropSquare (ImageHelper.GetResizedBitmap (t.Result.Path, 300, 300))) {
+				try
+				{
+					// Scaled to 300 by 300 and cropped square, then JPEG at quality 60, which keeps
+					// the upload small; the bitmap is disposed after encoding.
+					using (var resizedImage = ImageHelper.CropSquare (ImageHelper.GetResizedBitmap (t.Result.Path, 300, 300))) {
 
-					picture = new EVLENO.Data.File ("image", EVLENO.Rest.File.Mime.JPG, ImageHelper.GetByteArray (resizedImage, Bitmap.CompressFormat.Jpeg, 60));
+						picture = new EVLENO.Data.File ("image", EVLENO.Rest.File.Mime.JPG, ImageHelper.GetByteArray (resizedImage, Bitmap.CompressFormat.Jpeg, 60));
+					}
+
+					// The preview shows the full original file, not the resized version that gets
+					// uploaded.
+					FindViewById <ImageView> (Resource.Id.comment_picture).SetImageURI (Android.Net.Uri.Parse (t.Result.Path));
 				}
 
-				// The preview shows the full original file, not the resized version that gets
-				// uploaded.
-				FindViewById <ImageView> (Resource.Id.comment_picture).SetImageURI (Android.Net.Uri.Parse (t.Result.Path));
+				catch (Exception)
+				{
+					Toast.MakeText (this, "No se ha podido cargar la foto", ToastLength.Long).Show ();
+				}
 
 			}, TaskScheduler.FromCurrentSynchronizationContext ());
 		}

@@ -150,19 +150,23 @@ namespace Core.android
 			// The continuation runs on the UI thread's context, so FindViewById and the view
 			// update are allowed here.
 			data.GetMediaFileExtraAsync (this).ContinueWith (t => {
-				// The file is decoded near 300x300 and then cropped square before compressing, so
-				// the upload stays small. The JPEG quality of 60 is on a 0-100 scale.
-				using(Bitmap bitmap = ImageHelper.CropSquare (ImageHelper.GetResizedBitmap (t.Result.Path, 300, 300))){
-					// Set the user's profile picture
-					Model.User.Current.picture = new EVLENO.Data.File (
-						"image", // file name
-						EVLENO.Rest.File.Mime.JPG, // file MIME type
-						ImageHelper.GetByteArray (bitmap, Bitmap.CompressFormat.Jpeg, 60) // file content as byte array
-					);
-				}
+				try {
+					// The file is decoded near 300x300 and then cropped square before compressing, so
+					// the upload stays small. The JPEG quality of 60 is on a 0-100 scale.
+					using(Bitmap bitmap = ImageHelper.CropSquare (ImageHelper.GetResizedBitmap (t.Result.Path, 300, 300))){
+						// Set the user's profile picture
+						Model.User.Current.picture = new EVLENO.Data.File (
+							"image", // file name
+							EVLENO.Rest.File.Mime.JPG, // file MIME type
+							ImageHelper.GetByteArray (bitmap, Bitmap.CompressFormat.Jpeg, 60) // file content as byte array
+						);
+					}
 
-				// Set the view's picture
-				FindViewById<ImageView> (Resource.Id.user_form_picture).SetImageURI (Android.Net.Uri.Parse (t.Result.Path));
+					// Set the view's picture
+					FindViewById<ImageView> (Resource.Id.user_form_picture).SetImageURI (Android.Net.Uri.Parse (t.Result.Path));
+				} catch (Exception) {
+					Toast.MakeText (this, "No se ha podido cargar la foto", ToastLength.Long).Show ();
+				}
 			}, TaskScheduler.FromCurrentSynchronizationContext ());
 		}
 	}

@@ -65,9 +65,9 @@ namespace EVLENO.Rest
                 else
                     propValue = property.Value.ToString();
 
-                // Values are appended unescaped; e.g. Limit 0 yields "?limit=25", and later pairs
-                // join with "&".
-                qryString += string.Format("{0}{1}={2}", delimiter, property.Key.ToString().ToLower(), propValue);
+                // Values are URL-escaped; e.g. Limit 0 yields "?limit=25", and later pairs join
+                // with "&".
+                qryString += string.Format("{0}{1}={2}", delimiter, property.Key.ToString().ToLower(), Uri.EscapeDataString(propValue));
 
                 delimiter = "&";
             }

@@ -147,6 +147,7 @@ namespace Android.Widget
 
         public void SetImageResource(int id) { Image = Device.Name("Drawable", id); }
         public void SetImageURI(Android.Net.Uri uri) { Image = uri.ToString(); }
+        public void SetImageBitmap(Android.Graphics.Bitmap bitmap) { Image = bitmap == null ? null : string.Format("bitmap ({0}x{1})", bitmap.Width, bitmap.Height); }
 
         internal override string Describe() { return "image=" + (Image ?? "none"); }
     }
