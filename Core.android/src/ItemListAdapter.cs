@@ -60,9 +60,9 @@ namespace Core.android
 		}
 
 		/// <summary>
-		/// Despite its name, this builds and shows the dialog itself and returns nothing.
+		/// Builds and shows the dialog.
 		/// </summary>
-		public static void GetDialog (string title, Activity context, List<Item> items)
+		public static void ShowDialog (string title, Activity context, List<Item> items)
 		{
 			var adapter = new ItemListAdapter (context, items);
 			new AlertDialog.Builder (context)

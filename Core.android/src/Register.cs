@@ -200,7 +200,7 @@ namespace Core.android {
 				StartActivityForResult (picker.GetPickPhotoUI(), 1);
 			}));
 			
-			ItemListAdapter.GetDialog (string.Empty, this, items);			
+			ItemListAdapter.ShowDialog (string.Empty, this, items);			
 		}
 		
 		protected override void OnActivityResult (int requestCode, Result resultCode, Intent data)

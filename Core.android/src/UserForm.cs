@@ -136,7 +136,7 @@ namespace Core.android
 				StartActivityForResult (picker.GetPickPhotoUI (), 1);
 			}));
 		
-			ItemListAdapter.GetDialog (string.Empty, this, items);
+			ItemListAdapter.ShowDialog (string.Empty, this, items);
 		}
 
 		/// <summary>
