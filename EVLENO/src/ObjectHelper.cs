@@ -10,9 +10,9 @@ namespace EVLENO
         /// </summary>
         public static Dictionary<string, object> GetProperties(object obj)
         {
-            var objecProperties = obj.GetType().GetRuntimeProperties();
+            var objectProperties = obj.GetType().GetRuntimeProperties();
             var dictionary = new Dictionary<string, object>();
-            foreach (var property in objecProperties)
+            foreach (var property in objectProperties)
             {
                 // Add throws on a repeated name, such as a hidden base property, and GetValue
                 // throws for an indexer.
@@ -26,9 +26,9 @@ namespace EVLENO
         /// </summary>
         public static Dictionary<string, T> GetProperties<T>(object obj)
         {
-            var objecProperties = GetProperties(obj);
+            var objectProperties = GetProperties(obj);
             var dictionary = new Dictionary<string, T>();
-            foreach (var objectProperty in objecProperties)
+            foreach (var objectProperty in objectProperties)
             {
                 // Plain cast without conversion: a mismatched value throws InvalidCastException,
                 // and null fails when T is a value type.
