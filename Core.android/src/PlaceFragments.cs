@@ -29,9 +29,7 @@ namespace Core.android
 				return null;
 			}
 
-			var view = inflater.Inflate(Resource.Layout.Help, null);
-
-			return view;
+			return inflater.Inflate(Resource.Layout.Help, null);
 		}
 	}
 
@@ -109,7 +107,7 @@ namespace Core.android
 			Bundle extras = new Bundle ();
 			// The position indexes Places, which must be the same list given to the adapter in
 			// OnLoadedData.
-			extras.PutString("id", Places[(int) e.Position].Id);
+			extras.PutString("id", Places[e.Position].Id);
 			Intent intent = new Intent (Activity, typeof (PlaceDetails));
 			intent.PutExtras (extras);
 			StartActivity (intent);
@@ -252,7 +250,7 @@ namespace Core.android
 		void OnListItemClick (object sender, ListView.ItemClickEventArgs e)
 		{
 			Bundle extras = new Bundle ();
-			extras.PutString("id", Places [(int)e.Position].Id);
+			extras.PutString("id", Places [e.Position].Id);
 			Intent intent = new Intent (Activity, typeof (PlaceDetails));
 			intent.PutExtras (extras);
 			StartActivity (intent);

@@ -51,10 +51,9 @@ namespace Core.android
 		public async void OnLoadData()
 		{
 			try {
-				User user = await EVLENO.Data.Collection<User>.FindById (User.Current.Id, false, false);
 				// User.Current is replaced with the fetched copy before the UI is redrawn; a
 				// fragment that has been left since has no activity to redraw in.
-				User.Current = user;
+				User.Current = await EVLENO.Data.Collection<User>.FindById (User.Current.Id, false, false);
 				Activity?.RunOnUiThread(() => UpdateUI());
 			} catch (Exception ex) {
 				Activity?.RunOnUiThread(() => Toast.MakeText(Activity, ex.Message, ToastLength.Long).Show());

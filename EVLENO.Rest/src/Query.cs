@@ -32,18 +32,10 @@ namespace EVLENO.Rest
             string delimiter = "?";
             string qryString = string.Empty;
 
-            try
-            {
-                // Any value below 1, including the unset zero, is replaced by DefaultLimit, so
-                // Limit is always at least 1 in the output.
-                if (int.Parse(string.Format("{0}", Limit)) < 1)
-                    Limit = DefaultLimit;
-
-            }
-            catch (Exception exc)
-            {
+            // Any value below 1, including the unset zero, is replaced by DefaultLimit, so
+            // Limit is always at least 1 in the output.
+            if (Limit < 1)
                 Limit = DefaultLimit;
-            }
 
             Dictionary<string, object> properties = ObjectHelper.GetProperties(this);
 
@@ -67,7 +59,7 @@ namespace EVLENO.Rest
 
                 // Values are URL-escaped; e.g. Limit 0 yields "?limit=25", and later pairs join
                 // with "&".
-                qryString += string.Format("{0}{1}={2}", delimiter, property.Key.ToString().ToLower(), Uri.EscapeDataString(propValue));
+                qryString += string.Format("{0}{1}={2}", delimiter, property.Key.ToLower(), Uri.EscapeDataString(propValue));
 
                 delimiter = "&";
             }

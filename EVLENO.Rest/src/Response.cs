@@ -80,7 +80,7 @@ namespace EVLENO.Rest
                 catch (Exception exc) { }
             }
 
-            return ErrorMessage != null; ;
+            return ErrorMessage != null;
         }
     }
 }

@@ -92,8 +92,7 @@ namespace Model
             var parameters = new Dictionary<string, object>();
             parameters.Add("username", username);
             // No session is set up here; the caller reads the returned response.
-            var response = await CallPost("/forgot_password", null, parameters);
-            return response;
+            return await CallPost("/forgot_password", null, parameters);
         }
     }
 }
